@@ -637,6 +637,16 @@ namespace Caffeine.Model
         #region Private Methods
 
         /// <summary>
+        /// Hooks each segment's change event to its handler; the subscriptions are not serialized.
+        /// </summary>
+        private void AttachHandlers()
+        {
+            AddedViewModels.CollectionChanged += AddedViewModelsChanged;
+            CommittedViewModels.CollectionChanged += CommittedViewModelsChanged;
+            RemovedViewModels.CollectionChanged += RemovedViewModelsChanged;
+        }
+
+        /// <summary>
         /// Keeps the per-item added flag in step with membership in the added segment, and
         /// recomputes dirty state from its count.
         /// </summary>
