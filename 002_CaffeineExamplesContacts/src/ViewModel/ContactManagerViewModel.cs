@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Caffeine.Core;
-using Caffeine.Examples.Repository;
+using Caffeine.Examples.Contacts.Repository;
 using Caffeine.Wpf;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Caffeine.Examples.Contacts.ViewModel {
   public class ContactManagerViewModel : ViewModelBase {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Caffeine.Core;
 using Caffeine.Wpf;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Caffeine.Examples.Contacts.ViewModel {
   /// <summary>
@@ -26,6 +26,10 @@ namespace Caffeine.Examples.Contacts.ViewModel {
 
       _undoRemoveFromContact = new ActionCommand(
         address => Addresses.UndoRemovedViewModel(address as AddressViewModel)
+      );
+
+      _removeAddress = new ActionCommand(
+        address => Addresses.Remove(address as AddressViewModel)
       );
 
       // Removal is offered only for committed contacts. After the move, every contact command is
@@ -84,6 +88,7 @@ namespace Caffeine.Examples.Contacts.ViewModel {
 
     public ActionCommand CommitRemoveFromContact     { get { return _commitRemoveFromContact; } }
     public ActionCommand UndoRemoveFromContact       { get { return _undoRemoveFromContact; } }
+    public ActionCommand RemoveAddress               { get { return _removeAddress; } }
 
     public ViewModelCommand ResetForm                { get { return _resetForm; } }
     public ViewModelCommand CommitForm               { get { return _commitForm; } }
@@ -138,8 +143,9 @@ namespace Caffeine.Examples.Contacts.ViewModel {
     }
 
     protected override void OnIsDirtyChanged() {
-      // ResetForm availability is re-queried whenever dirtiness flips.
+      // ResetForm and CommitForm depend on IsDirty, so their availability is re-queried whenever dirtiness flips.
       ResetForm.RaiseCanExecuteChanged();
+      CommitForm.RaiseCanExecuteChanged();
 
       base.OnIsDirtyChanged();
     }
@@ -223,6 +229,7 @@ namespace Caffeine.Examples.Contacts.ViewModel {
 
     private readonly ActionCommand _commitRemoveFromContact;
     private readonly ActionCommand _undoRemoveFromContact;
+    private readonly ActionCommand _removeAddress;
     private readonly ActionCommand _addAddress;
 
     private readonly ActionCommand _removeContact;
