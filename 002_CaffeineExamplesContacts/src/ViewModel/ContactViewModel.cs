@@ -122,11 +122,11 @@ namespace Caffeine.Examples.Contacts.ViewModel {
     private IEnumerable<ValidationError> _validationErrors;
 
     /// <summary>
-    /// Only vote key 1003 with a nonzero count rebuilds the error list; every other key just passes
-    /// through to the base.
+    /// Every vote on key 1003 rebuilds the error list, the last withdrawal included, which empties
+    /// it; every other key just passes through to the base.
     /// </summary>
     protected override void OnVoteCountChanged(int voteKey, uint currentVoteCount) {
-      if (voteKey == 1003 && currentVoteCount > 0) {
+      if (voteKey == 1003) {
         // ToList always yields a new reference, so the setter's reference check passes and every
         // rebuild raises PropertyChanged.
         ValidationErrors = Validate().SelectMany(kvp => kvp.Value).ToList();

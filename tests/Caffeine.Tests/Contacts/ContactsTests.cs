@@ -117,6 +117,7 @@ namespace Caffeine.Tests.Contacts
             Assert.Equal("First name cannot be more than 20 characters long", _ada.FirstName.ValidationErrors.Single().ErrorDescription);
             _ada.FirstName.Value = "Jo";
             Assert.Null(_ada.FirstName.ValidationErrors);
+            Assert.Empty(_ada.ValidationErrors);
             Assert.False(_ada.IsInvalid);
             Assert.True(_ada.CommitForm.CanExecute(null));
 
@@ -132,6 +133,7 @@ namespace Caffeine.Tests.Contacts
             Assert.True(_ada.IsHydrated.Value);
             Assert.Equal(2, _ada.Addresses.Count);
             Assert.False(_ada.IsInvalid);
+            Assert.Empty(_ada.ValidationErrors);
             Assert.False(_ada.IsDirty);
             Assert.False(_ada.ResetForm.CanExecute(null));
 
