@@ -220,15 +220,7 @@ namespace Caffeine.Core
         {
             foreach (T viewModel in this)
             {
-                viewModel.Parent = null;
-                if (_committedViewModels.Remove(viewModel) == true)
-                {
-                    _removedViewModels.Add(viewModel);
-                }
-                else
-                {
-                    _addedViewModels.Remove(viewModel);
-                }
+                this.UnlinkViewModel(viewModel);
             }
 
             base.ClearItems();
@@ -251,18 +243,7 @@ namespace Caffeine.Core
         /// </summary>
         protected override void RemoveItem(int index)
         {
-            T viewModel = this[index];
-            viewModel.Parent = null;
-
-            if (_committedViewModels.Remove(viewModel) == true)
-            {
-                _removedViewModels.Add(viewModel);
-            }
-            else
-            {
-                _addedViewModels.Remove(viewModel);
-            }
-
+            this.UnlinkViewModel(this[index]);
             base.RemoveItem(index);
         }
 
@@ -307,6 +288,24 @@ namespace Caffeine.Core
             viewModel.Parent = this.Parent;
             _committedViewModels.Add(viewModel);
             base.InsertItem(this.Count, viewModel);
+        }
+
+        /// <summary>
+        /// Unlinks a view model from the parent; a committed one goes into the removed segment and an added one is
+        /// dropped
+        /// </summary>
+        private void UnlinkViewModel(T viewModel)
+        {
+            viewModel.Parent = null;
+
+            if (_committedViewModels.Remove(viewModel) == true)
+            {
+                _removedViewModels.Add(viewModel);
+            }
+            else
+            {
+                _addedViewModels.Remove(viewModel);
+            }
         }
 
         /// <summary>
