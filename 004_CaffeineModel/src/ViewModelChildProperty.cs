@@ -25,6 +25,12 @@ namespace Caffeine.Model
                 // Reference comparison; assigning the same instance again does nothing.
                 if (this.Value != value)
                 {
+                    // A new child that already has a parent is refused before anything changes.
+                    if(value != null && value.Parent != null)
+                    {
+                        throw new InvalidOperationException("View model already has a parent");
+                    }
+
                     if(this.Value != null)
                     {
                         // Detaching the old child first withdraws its votes from this view model
@@ -32,17 +38,10 @@ namespace Caffeine.Model
                         this.Value.Parent = null;
                     }
 
-                    // Set before the parent check, so if the new child already has a parent the
-                    // exception is thrown after it is stored as the value but before it is linked.
                     base.Value = value;
 
                     if(this.Value != null)
                     {
-                        if(this.Value.Parent != null)
-                        {
-                            throw new InvalidOperationException("View model already has a parent");
-                        }
-
                         // Linking the child to the owning view model casts its current dirty and
                         // invalid state there.
                         this.Value.Parent = Parent;

@@ -186,13 +186,13 @@ namespace Caffeine.Model
             }
             set
             {
-                // Uses OnCompareValues directly; CompareMethod is not consulted here.
-                if (OnCompareValues(_value, value) == false)
+                // Compare uses CompareMethod when one is set, else OnCompareValues.
+                if (Compare(_value, value) == false)
                 {
                     _value = value;
                     // Dirty is recomputed against the committed value, so setting a value back to
                     // the committed one clears the dirty state.
-                    IsDirty = !OnCompareValues(_value, this.CommittedValue);
+                    IsDirty = !Compare(_value, this.CommittedValue);
 
                     // Run the validation if specified.
                     if (ValidationMethod != null)
@@ -221,7 +221,7 @@ namespace Caffeine.Model
             }
             private set
             {
-                if (OnCompareValues(_committedValue, value) == false)
+                if (Compare(_committedValue, value) == false)
                 {
                     _committedValue = value;
                     NotifyPropertyChanged("CommittedValue");

@@ -31,6 +31,11 @@ namespace Caffeine.Tests.Model
             node.Name.Value = "a";
             Assert.False(node.Name.IsDirty);
             Assert.False(node.IsDirty);
+
+            node.Name.CompareMethod = (current, value) => string.Equals(current, value, StringComparison.OrdinalIgnoreCase);
+            node.Name.Value = "A";
+            Assert.Equal("a", node.Name.Value);
+            Assert.False(node.IsDirty);
         }
 
         [Fact]
