@@ -42,6 +42,13 @@ namespace Caffeine.Core.ViewModelProperty
                 //remove our reference from existing child view model
                 if (this.Value != value)
                 {
+                    // A child with a parent is refused before anything changes, so it can belong to
+                    // only one view model.
+                    if (value != null && value.Parent != null)
+                    {
+                        throw new InvalidOperationException("View model already has a parent");
+                    }
+
                     if (this.Value != null)
                     {
                         // The old child is detached first, so it no longer refers to this view
@@ -49,21 +56,13 @@ namespace Caffeine.Core.ViewModelProperty
                         this.Value.Parent = null;
                     }
 
-                    // The base setter handles dirty state, validation and notification. If the
-                    // check below throws, the new value is already stored and the old child is
-                    // already detached.
+                    // The base setter handles dirty state, validation and notification.
                     base.Value = value;
 
                     //parent ourselves to the new child view model - if any
                     if (this.Value != null)
                     {
-                        if (this.Value.Parent != null)
-                        {
-                            throw new InvalidOperationException("View model already has a parent");
-                        }
-
-                        // The child gets the owning view model as its parent, not this property. A
-                        // child with a parent is refused, so it can belong to only one view model.
+                        // The child gets the owning view model as its parent, not this property.
                         this.Value.Parent = this.Parent;
                     }
                 }
