@@ -240,7 +240,7 @@ namespace Caffeine.Core
                         // This runs only if SignalsParentIsDirty is set. It is independent of
                         // SignalsIsDirty, which controls whether SetValue computes the flag at
                         // all.
-                        this.Parent.CastVote(1001, value);
+                        this.Parent.CastVote(ViewModelBase.IsDirtyVoteKey, value);
                     }
                 }
             }
@@ -262,7 +262,7 @@ namespace Caffeine.Core
 
                     if (this.SignalsParentIsInvalid == true)
                     {
-                        this.Parent.CastVote(1003, value);
+                        this.Parent.CastVote(ViewModelBase.IsInvalidVoteKey, value);
                     }
                 }
             }

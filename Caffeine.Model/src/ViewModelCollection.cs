@@ -24,8 +24,8 @@ namespace Caffeine.Model
         where T : ViewModel
     {
         /// <summary>
-        /// Set only through the IsDirty setter, which votes on the parent's dirty state with key
-        /// 1001 each time the value flips.
+        /// Set only through the IsDirty setter, which votes on the parent's dirty state with
+        /// ViewModel.IsDirtyVoteKey each time the value flips.
         /// </summary>
         private bool _isDirty;
         private bool _containsAddedViewModels;
@@ -157,7 +157,7 @@ namespace Caffeine.Model
                     NotifyPropertyChanged("IsDirty");
 
                     // voting system used to determine when the parent is dirty
-                    Parent.CastVote(1001, value);
+                    Parent.CastVote(ViewModel.IsDirtyVoteKey, value);
                 }
             }
         }
