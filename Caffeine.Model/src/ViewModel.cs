@@ -198,7 +198,7 @@ namespace Caffeine.Model
                 {
                     // A null error list becomes an empty array, so every entry in the result has a
                     // non-null value.
-                    invalidProperties[(ICommittableProperty)property] = property.ValidationErrors ?? new string[0];
+                    invalidProperties[property] = property.ValidationErrors ?? new string[0];
                 }
             }
 

@@ -356,17 +356,17 @@ namespace Caffeine.Model
                         // and the committed value as removed.
                         if ((state & ViewModelState.Committed) == ViewModelState.Committed && !viewModelProperty.IsDirty && viewModelProperty.Value != null)
                         {
-                            yield return new ViewModelContainer(viewModelProperty.Value as ViewModel, ViewModelState.Committed, property as ICommittableProperty);
+                            yield return new ViewModelContainer(viewModelProperty.Value as ViewModel, ViewModelState.Committed, property);
                         }
 
                         if ((state & ViewModelState.Added) == ViewModelState.Added && viewModelProperty.IsDirty && viewModelProperty.Value != null)
                         {
-                            yield return new ViewModelContainer(viewModelProperty.Value as ViewModel, ViewModelState.Added, property as ICommittableProperty);
+                            yield return new ViewModelContainer(viewModelProperty.Value as ViewModel, ViewModelState.Added, property);
                         }
 
                         if ((state & ViewModelState.Removed) == ViewModelState.Removed && viewModelProperty.IsDirty && viewModelProperty.CommittedValue != null)
                         {
-                            yield return new ViewModelContainer(viewModelProperty.CommittedValue as ViewModel, ViewModelState.Removed, property as ICommittableProperty);
+                            yield return new ViewModelContainer(viewModelProperty.CommittedValue as ViewModel, ViewModelState.Removed, property);
                         }
                     }
                     else if (genericType == viewModelCollectionType)
@@ -377,7 +377,7 @@ namespace Caffeine.Model
                         {
                             foreach (var childViewModel in collection.CommittedViewModels)
                             {
-                                yield return new ViewModelContainer(childViewModel, ViewModelState.Committed, property as ICommittableProperty);
+                                yield return new ViewModelContainer(childViewModel, ViewModelState.Committed, property);
                             }
                         }
 
@@ -385,7 +385,7 @@ namespace Caffeine.Model
                         {
                             foreach (var childViewModel in collection.AddedViewModels)
                             {
-                                yield return new ViewModelContainer(childViewModel, ViewModelState.Added, property as ICommittableProperty);
+                                yield return new ViewModelContainer(childViewModel, ViewModelState.Added, property);
                             }
                         }
 
@@ -393,7 +393,7 @@ namespace Caffeine.Model
                         {
                             foreach (var childViewModel in collection.RemovedViewModels)
                             {
-                                yield return new ViewModelContainer(childViewModel, ViewModelState.Removed, property as ICommittableProperty);
+                                yield return new ViewModelContainer(childViewModel, ViewModelState.Removed, property);
                             }
                         }
                     }

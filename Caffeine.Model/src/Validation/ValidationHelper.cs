@@ -19,8 +19,7 @@ namespace Caffeine.Model.Validation {
                                                                  minLengthErrorFormatString, maxLengthErrorFormatString);
             // The returned delegate keeps the rule alive and captures its settings, such as min 2
             // and max 50 with trimming.
-            Func<string, ViewModelProperty<string>, List<string>, bool> method = rule.ValidationMethod;
-            return method;
+            return rule.ValidationMethod;
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace Caffeine.Model.Validation {
 
         public static Func<Nullable<T>, ViewModelProperty<Nullable<T>>, List<string>, bool> GetNullableValueTypeValidationMethod<T>(bool ignoreCommitted, bool nullIsValid, T minValue, T maxValue, string minValueErrorFormatString, string maxValueErrorFormatString, string nullErrorString) where T : struct {
             NullableValueTypeValidationRule<T> rule = new NullableValueTypeValidationRule<T>(ignoreCommitted, nullIsValid, minValue, maxValue, minValueErrorFormatString, maxValueErrorFormatString, nullErrorString);
-            Func<Nullable<T>, ViewModelProperty<Nullable<T>>, List<string>, bool> CallbackMethod = rule.ValidationMethod;
-            return CallbackMethod;
+            return rule.ValidationMethod;
         }
     }
 }
