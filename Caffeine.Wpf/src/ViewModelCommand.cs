@@ -28,8 +28,8 @@ namespace Caffeine.Wpf
 
 		public event EventHandler CanExecuteChanged
 		{
-			add { _CanExecuteChanged += value; }
-			remove { _CanExecuteChanged -= value; }
+			add { _canExecuteChanged += value; }
+			remove { _canExecuteChanged -= value; }
 		}
 
 		public bool? CanExecuteOverride
@@ -68,11 +68,11 @@ namespace Caffeine.Wpf
 		{
 			// Copying the delegate first means a handler removed after the null check cannot leave
 			// a null to invoke.
-			var handlers = _CanExecuteChanged;
+			var handlers = _canExecuteChanged;
 			if ( handlers != null )
 				handlers( this, EventArgs.Empty );
 		}
 
-		private event EventHandler _CanExecuteChanged;
+		private event EventHandler _canExecuteChanged;
 	}
 }

@@ -177,8 +177,8 @@ namespace Caffeine.Examples.Contacts.ViewModel {
       );
 
       // Do some work to define/validate the computed property: FullName
-      FirstName.PropertyChanged += (e, v) => ValidateFullName();
-      LastName.PropertyChanged += (e, v) => ValidateFullName();
+      FirstName.PropertyChanged += (sender, e) => ValidateFullName();
+      LastName.PropertyChanged += (sender, e) => ValidateFullName();
 
       // The parameterless overload recomputes the flag on each name change. This overload turns a
       // false flag into an error.
